@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Google.Draroro.Utils
+{
+    /// <summary>
+    /// IEqualityComparer that provides standard reference equality semantics.
+    /// </summary>
+    public class ReferenceEqualityComparer : IEqualityComparer<object>
+    {
+        public static ReferenceEqualityComparer Instance { get; } = new ReferenceEqualityComparer();
+
+        private ReferenceEqualityComparer() { }
+
+        bool IEqualityComparer<object>.Equals(object x, object y) => x == y;
+
+        int IEqualityComparer<object>.GetHashCode(object obj) => obj.GetHashCode();
+    }
+}
