@@ -158,6 +158,20 @@ public class TimestampLogFormatter : LogFormatHandler<long>
     }
 }
 
+public class ExceptionLogFormatter : LogFormatHandler<Exception>
+{
+    protected override bool Format(Exception exception, string? format,
+      LogFormatHandlerOutput output)
+    {
+        // "full" adds the stack trace and the inner exceptions.
+        var text = format == "full"
+          ? exception.ToString()
+          : $"{exception.GetType().Name}: {exception.Message}";
+        output.Log($"{text}");
+        return true;
+    }
+}
+
 public ref struct MessageData
 {
     // Literal strings
