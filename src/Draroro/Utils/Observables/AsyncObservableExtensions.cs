@@ -107,7 +107,7 @@ namespace Google.Draroro.Utils.Observables
 
             // This shouldn't ever happen unless allChangesAsync() starts throwing when it completes by default.
             throw new InvalidOperationException(
-                $"Enumerable from {nameof(IAsyncObservable<T>.AllChangesAsync)} unexpectedly completed.");
+                $"Enumerable from {nameof(StandardSubscriptionMethods.AllChangesAsync)} unexpectedly completed.");
         }
     }
 }

@@ -12,6 +12,11 @@ namespace Google.Draroro.Utils.Observables
     internal class CombinerSubscription<T> : Subscription<T, T>, ICombinerSubscription
     {
         private Action _onNewStateLockedAction;
+
+        internal CombinerSubscription(IAsyncObservable<T> observable, Lock.CallerInfo subscriptionInfo, object syncRoot)
+            : base(observable, WholeStateFilter<T>.Instance, subscriptionInfo, syncRoot)
+        {
+        }
         
         void ICombinerSubscription.SetOnNewStateLockedAction(Action onNewStateLockedAction)
         {

@@ -43,12 +43,13 @@ namespace Google.Draroro.Utils.Observables
             {
                 T lastPersistedState = null;
                 var isInitialState = true;
-                var enumerator = observable.GetStateChanges(state => state, cancellationToken).GetEnumerator();
+                var enumerator = observable.LatestChangesOfAsync(state => state, cancellationToken,
+                    debounceTime: _debounceTime, asyncTimer: _asyncTimer).ConfigureAwait(false).GetAsyncEnumerator();
                 try
                 {
-                    while (await enumerator.MoveNextAsync().ConfigureAwait(false))
+                    while (await enumerator.MoveNextAsync())
                     {
-                        var newState = enumerator.Current.NewValue;
+                        var newState = enumerator.Current.Current;
                         var skipState = isInitialState && !persistInitialState;
                         isInitialState = false;
                         if (!skipState && !EqualityComparer<T>.Default.Equals(newState, lastPersistedState))
@@ -61,11 +62,11 @@ namespace Google.Draroro.Utils.Observables
                 }
                 catch (TaskCanceledException)
                 {
-                    _log.Debug("LoopStatePersisting is stopping");
+                    _log.Debug($"LoopStatePersisting is stopping");
                 }
                 finally
                 {
-                    await enumerator.DisposeAsync().ConfigureAwait(false);
+                    await enumerator.DisposeAsync();
                 }
             }
         }

@@ -2,7 +2,6 @@ namespace Google.Draroro.Utils.Observables
 {
     using System;
     using System.Threading;
-    using Google.Draroro.Utils.Observables.FieldSplitting;
     using Google.Draroro.Utils.Timing;
     using Google.Play.Games.Logging;
 
