@@ -41,6 +41,14 @@ namespace Google.Draroro.Utils
             }
         }
 
+        private void ThrowArgumentNullExceptionIfFailed()
+        {
+            if (_failed)
+            {
+                throw new ArgumentNullException(null, _message.ToStringAndClear());
+            }
+        }
+
         /// <summary>
         /// Builds the error message of the checks that a value is not <c>null</c>.
         /// </summary>
@@ -61,13 +69,7 @@ namespace Google.Draroro.Utils
 
             public void ThrowInvalidOperationExceptionIfFailed() => _handler.ThrowInvalidOperationExceptionIfFailed();
 
-            public void ThrowArgumentNullExceptionIfFailed()
-            {
-                if (_handler._failed)
-                {
-                    throw new ArgumentNullException(null, _handler._message.ToStringAndClear());
-                }
-            }
+            public void ThrowArgumentNullExceptionIfFailed() => _handler.ThrowArgumentNullExceptionIfFailed();
         }
 
         /// <summary>
@@ -96,7 +98,7 @@ namespace Google.Draroro.Utils
             {
                 if (_isNull)
                 {
-                    throw new ArgumentNullException(null, _handler._message.ToStringAndClear());
+                    _handler.ThrowArgumentNullExceptionIfFailed();
                 }
 
                 _handler.ThrowArgumentExceptionIfFailed();

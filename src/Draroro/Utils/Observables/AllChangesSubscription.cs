@@ -29,7 +29,7 @@ namespace Google.Draroro.Utils.Observables
 
         internal AsyncStateChangeEnumerable<TValue> PrepareForEnumeration(CancellationToken cancellationToken)
         {
-            CancellationToken = cancellationToken;
+            SetCancellationToken(cancellationToken);
             return new AsyncStateChangeEnumerable<TValue>(this);
         }
 
