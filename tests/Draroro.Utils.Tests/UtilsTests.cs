@@ -120,6 +120,9 @@ namespace Google.Draroro.Utils.Tests
                 server.ClientSafePipeHandle));
             source.CancelAfter(50);
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => StreamReaderExtensions.ReadLineAsync(silent, source.Token));
+
+            server.Write("after\n"u8);
+            Assert.Equal("after", await StreamReaderExtensions.ReadLineAsync(silent, CancellationToken.None));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Google.Draroro.Utils
 {
@@ -13,6 +14,6 @@ namespace Google.Draroro.Utils
 
         bool IEqualityComparer<object>.Equals(object x, object y) => x == y;
 
-        int IEqualityComparer<object>.GetHashCode(object obj) => obj.GetHashCode();
+        int IEqualityComparer<object>.GetHashCode(object obj) => RuntimeHelpers.GetHashCode(obj);
     }
 }

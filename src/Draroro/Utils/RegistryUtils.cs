@@ -90,7 +90,12 @@ namespace Google.Draroro.Utils
             string keyPath,
             RegistryHive registryHive = RegistryHive.LocalMachine,
             RegistryView registryView = RegistryView.Registry64)
-            => GetRegistryKey(keyPath, registryHive, registryView) != null;
+        {
+            using (RegistryKey key = GetRegistryKey(keyPath, registryHive, registryView))
+            {
+                return key != null;
+            }
+        }
 
         /// <summary>
         /// Returns a key in the registry, or null if it doesn't exist or there's an access error.

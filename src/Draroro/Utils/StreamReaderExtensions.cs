@@ -42,7 +42,7 @@ namespace Google.Draroro.Utils
         public static Task<string> ReadLineAsync(this StreamReader streamReader,
             CancellationToken cancellationToken) =>
             cancellationToken.CanBeCanceled
-                ? ReadLineInternalAsync(streamReader, cancellationToken).WaitAsync(cancellationToken)
+                ? ReadLineInternalAsync(streamReader, cancellationToken)
                 : streamReader.ReadLineAsync();
 
         private static async Task<string> ReadLineInternalAsync(StreamReader streamReader,
@@ -50,7 +50,7 @@ namespace Google.Draroro.Utils
         {
             try
             {
-                return await streamReader.ReadLineAsync().ConfigureAwait(false);
+                return await streamReader.ReadLineAsync(cancellationToken).ConfigureAwait(false);
             }
             catch
             {

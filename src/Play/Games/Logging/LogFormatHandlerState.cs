@@ -32,8 +32,11 @@ internal class LogFormatHandlerState
             $"{handler.Type} is an interface. Interfaces cannot be custom format types");
         if (!formatToHandlers.TryAdd(handler.Type, handler))
         {
-            Require.True(formatToHandlers[handler.Type] == handler, 
+            // SearchForHandler caches the Exception handler under derived types; such an entry gives way.
+            var registered = formatToHandlers[handler.Type];
+            Require.True(registered == handler || registered.Type != handler.Type,
                 $"{handler.Type} has a registered handler");
+            formatToHandlers[handler.Type] = handler;
         }
     }
     
