@@ -19,7 +19,7 @@ namespace Google.Draroro.Utils.Tests
 
         public void Dispose()
         {
-            LogUtil.LogFileSizeThresholdForDeletion = 0x640_0000;
+            LogUtil.LogFileSizeThresholdForDeletion = 100 * 1024 * 1024;
             Directory.Delete(_folder, true);
         }
 

@@ -10,8 +10,8 @@ namespace Google.Play.Games.Logging;
 
 public class LogUtil
 {
-    private const long LogFileSizeThresholdForBackup = 0x07D000;                        // 500kb
-    private const long DefaultLogFileSizeThresholdForDeletion = 0x640_0000;             // 100mb
+    private const long LogFileSizeThresholdForBackup = 500 * 1024;
+    private const long DefaultLogFileSizeThresholdForDeletion = 100 * 1024 * 1024;
     public const string BackupSuffix = "-bkup-";
     
     public static string? BackUpLogFileIfLarge(string logFilePath, params string[] checkSuffixes)
@@ -148,7 +148,7 @@ public class LogUtil
             return Directory.EnumerateFiles(logFile.DirectoryName!, filePrefix + "*" + extension)
                 .Select(fileName => new FileInfo(fileName));
         }
-        catch (DirectoryNotFoundException _)
+        catch (DirectoryNotFoundException)
         {
             // That's ok, that happens when running unit or smoke tests.
             _log.Info($"Path not found: {logFilePath}");
@@ -187,6 +187,6 @@ public class LogUtil
     public static long LogFileSizeThresholdForDeletion { get; set; } = DefaultLogFileSizeThresholdForDeletion;
     
     // Consider a log "stale" if it is over 3 days old.  Stale logs will get deleted or backed up
-    // according to size contraints rather than just the size constraints alone. 
-    private const long LogFileAgeThresholdForBackupHrs = 0x48;                                  // 72 hours 
+    // according to size constraints rather than just the size constraints alone. 
+    private const long LogFileAgeThresholdForBackupHrs = 72;
 }
