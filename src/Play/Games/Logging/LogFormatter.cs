@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Google.Play.Games.Logging;
 
 namespace Google.Play.Games.Logging;
 
@@ -12,9 +11,7 @@ public class TernaryLogFormatter : LogFormatHandler<bool>
     protected override bool Format(bool expression, string? format,
       LogFormatHandlerOutput output)
     {
-        int ternaryActionDelimiter;
-        if (format?.IndexOf('|') is {} loggingActionDelimiter &&
-          (ternaryActionDelimiter = loggingActionDelimiter) > 0)
+        if (format?.IndexOf('|') is {} ternaryActionDelimiter && ternaryActionDelimiter > 0)
         {
             string action =
               expression ? format[..ternaryActionDelimiter]
@@ -58,7 +55,7 @@ public class TimeSpanLogFormatter : LogFormatHandler<TimeSpan>
     {
         if (totalTicks >= 1000000 || totalTicks == 0)
         {
-            return $"{totalTicks / 10000}ms";
+            return $"{totalTicks / TimeSpan.TicksPerMillisecond}ms";
         }
 
         var (roundedTicks, format) = totalTicks switch

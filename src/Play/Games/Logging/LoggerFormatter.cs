@@ -8,7 +8,7 @@ internal class LoggerFormatter : IFormatProvider, ICustomFormatter
 {
     private readonly LogFormatHandlerState _formatHandlerState;
 
-    private static readonly Regex? _piiPattern =
+    private static readonly Regex _piiPattern =
         new Regex("^(?<PiiLevel>PIIR?)(/(?<InnerFormat>.*))?$",
             RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Compiled |
             RegexOptions.CultureInvariant);
@@ -22,7 +22,7 @@ internal class LoggerFormatter : IFormatProvider, ICustomFormatter
 
     object? IFormatProvider.GetFormat(Type? formatType)
     {
-        return formatType == typeof(ICustomFormatter) ? this : (object?)null;
+        return formatType == typeof(ICustomFormatter) ? this : null;
     }
 
     string ICustomFormatter.Format(string? format, object? arg, IFormatProvider? formatProvider)
@@ -31,7 +31,7 @@ internal class LoggerFormatter : IFormatProvider, ICustomFormatter
         string? innerFormat;
         if (!string.IsNullOrEmpty(format))
         {
-            var formatMatch = _piiPattern?.Match(format);
+            var formatMatch = _piiPattern.Match(format);
             if (formatMatch is { Success: true })
             {
                 if (IsDebugConfig)
