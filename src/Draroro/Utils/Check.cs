@@ -1,6 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
-using Google.Draroro.Utils;
 
 namespace Google.Draroro.Utils
 {

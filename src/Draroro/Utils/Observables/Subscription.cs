@@ -52,8 +52,7 @@ namespace Google.Draroro.Utils.Observables
         /// </summary>
         protected Lock StartSubscriptionAndLockSelf(out StateChange<TValue>? firstChange)
         {
-            var busyStateResult = HandleBusyStateOnStart();
-            Check.True(busyStateResult, $"sub[{SubscriptionInfo}] already started");
+            Check.True(HandleBusyStateOnStart(), $"sub[{SubscriptionInfo}] already started");
 
             var observableLock = _observable.AddSubscriptionAndLockSelf(this);
             try
